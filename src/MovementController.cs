@@ -423,8 +423,9 @@ public class MovementController : MonoBehaviour
             flatSpeed = Mathf.MoveTowards(flatSpeed, 0, deceleration * Time.deltaTime);
         }
 
-        // Direction changes instantly; only the magnitude ramps.
-        destinationVelocity = flatDirection * flatSpeed;
+        // Direction changes instantly; only the magnitude ramps. With no direction the cat slows
+        // down along its current heading.
+        destinationVelocity = (destinationSpeed > 0 ? flatDirection : flatVelocity.normalized) * flatSpeed;
         destinationVelocity.y = rb.velocity.y;
         // constantForce is added as velocity every step, not as a force.
         destinationVelocity += constantForce;
