@@ -183,15 +183,12 @@ namespace UnityEngine
         // One id per name, starting at 1.
         public static int StringToHash(string name)
         {
-            lock (ids)
+            if (!ids.TryGetValue(name, out int id))
             {
-                if (!ids.TryGetValue(name, out int id))
-                {
-                    id = ids.Count + 1;
-                    ids[name] = id;
-                }
-                return id;
+                id = ids.Count + 1;
+                ids[name] = id;
             }
+            return id;
         }
 
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
