@@ -96,11 +96,14 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                foreach (SphereCollider other in All<SphereCollider>())
+                // Every other collider the physics query finds touching it, on any layer.
+                Collider[] touching = new Collider[components.Count];
+                int count = Physics.OverlapSphereNonAlloc(own.transform.position, own.radius, touching, ~0);
+                for (int i = 0; i < count; i++)
                 {
-                    if (other != own && other.enabled && other.gameObject.activeSelf && other.Overlaps(own.transform.position, own.radius))
+                    if (touching[i] != own)
                     {
-                        Collision collision = new Collision(other.gameObject);
+                        Collision collision = new Collision(touching[i].gameObject);
                         foreach (Behaviour behaviour in rb.gameObject.Components.OfType<Behaviour>().Where(b => b.enabled))
                         {
                             SendMessage(behaviour, "OnCollisionStay", collision);

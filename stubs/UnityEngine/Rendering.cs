@@ -152,7 +152,7 @@ namespace UnityEngine
         {
             get
             {
-                if (ownMaterial == null || ownMaterial != sharedMaterial)
+                if (ownMaterial != sharedMaterial)
                 {
                     ownMaterial = new Material(sharedMaterial);
                     sharedMaterial = ownMaterial;
