@@ -85,6 +85,13 @@ public class Emoter : MonoBehaviour
             }
             else
             {
+                // The transition's last frame can fall short of the seat pose, so the frame after
+                // it sets the end pose.
+                if (startTime < endTime && Time.time - Time.deltaTime < endTime)
+                {
+                    rb.position = endPosition;
+                    rb.rotation = endRotation;
+                }
                 if(!Globals.inDialogue)
                 {
                     if(playerControlled && (Input.GetButtonDown("Jump") || Input.GetButtonDown("Fire1")))
@@ -120,6 +127,7 @@ public class Emoter : MonoBehaviour
     {
         animator.SetLookAtWeight(0);        // fully go back to animator control
         animator.SetLayerWeight(1, 0);      // 0% head animation layer
+        animator.SetLayerWeight(2, 1);      // full body animation weight back to 1
     }
 
     [ContextMenu("Sit")]
@@ -246,8 +254,8 @@ public class Emoter : MonoBehaviour
         if(seat)
         {
             endPosition = seat.sittingWP.position;
-            // Uses local scale and a 0.15 factor, so 0.8 adds 0.03.
-            endPosition.y += (1 - transform.localScale.y) * 0.15f;
+            // The same raise as Sit, so both paths seat a cat at one height.
+            endPosition.y += (1 - transform.lossyScale.y) * 0.25f;
 
             endRotation = seat.sittingWP.rotation;
 

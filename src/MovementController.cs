@@ -45,6 +45,7 @@ public class MovementController : MonoBehaviour
     public Transform destinationFootsteps;
     private Interactable queuedInteractable;
     private bool fireButtonDown;
+    private bool fireButtonUp;
     public LayerMask navHitLayerMask;
     public HoverMessage lastHoverMessage;
     private float interactableStopRange = 0.1f;
@@ -89,9 +90,10 @@ public class MovementController : MonoBehaviour
 
         if(acceptsPlayerInput)
         {
-            // Down events are only seen in Update frames, so the flag is held until the next
-            // FixedUpdate clears it.
-            fireButtonDown = Input.GetButtonDown("Fire1");
+            // Down and up events are only seen in Update frames, so the flags are held until the
+            // next FixedUpdate clears them.
+            fireButtonDown |= Input.GetButtonDown("Fire1");
+            fireButtonUp |= Input.GetButtonUp("Fire1");
         }
     }
 
@@ -135,13 +137,16 @@ public class MovementController : MonoBehaviour
                     Interactable newInteractable = hitInfo.transform.GetComponent<Interactable>();
 
                     float interDist = (newInteractable == null) ? 0 : Vector3.Distance(newInteractable.transform.position, transform.position);
-                    // An interactable in range is used at once. Out of range with nav on, the cat
-                    // walks to the hit point and queues it with that interactable's own stop
+                    // An interactable in range is used once, on the press. Out of range with nav on,
+                    // the cat walks to the hit point and queues it with that interactable's own stop
                     // range.
                     if (newInteractable != null && newInteractable.enabled && interDist < newInteractable.interactionRange)
                     {
-                        manualMode = true;
-                        newInteractable.Interact(transform);
+                        if (fireButtonDown)
+                        {
+                            manualMode = true;
+                            newInteractable.Interact(transform);
+                        }
                     }
                     else if (useNavAI)
                     {
@@ -165,13 +170,17 @@ public class MovementController : MonoBehaviour
                         manualMode = false;
                         // The marker is lifted 0.02 above the ground. X 90 lays it flat, and the
                         // yaw from Atan2(x, z) faces the walking direction.
-                        destinationFootsteps.position = navDestination + Vector3.up*0.02f;
-                        dir = (navDestination - transform.position);
-                        destinationFootsteps.rotation = Quaternion.Euler(90, Mathf.Atan2(dir.x, dir.z) * Mathf.Rad2Deg, 0);
-                        destinationFootsteps.gameObject.SetActive(true);
+                        if (destinationFootsteps)
+                        {
+                            destinationFootsteps.position = navDestination + Vector3.up*0.02f;
+                            dir = (navDestination - transform.position);
+                            destinationFootsteps.rotation = Quaternion.Euler(90, Mathf.Atan2(dir.x, dir.z) * Mathf.Rad2Deg, 0);
+                            destinationFootsteps.gameObject.SetActive(true);
+                        }
                     }
                 }
-                else if (useNavAI)
+                // Only a ray pointing down meets the ground plane in front of the camera.
+                else if (useNavAI && ray.direction.y < 0)
                 {
                     queuedInteractable = null;
 
@@ -183,10 +192,13 @@ public class MovementController : MonoBehaviour
                     navDestination.y = 0;
                     navWaypoint = null;
                     manualMode = false;
-                    destinationFootsteps.position = navDestination + Vector3.up*0.02f;
-                    dir = (navDestination - transform.position);
-                    destinationFootsteps.rotation = Quaternion.Euler(90, Mathf.Atan2(dir.x, dir.z) * Mathf.Rad2Deg, 0);
-                    destinationFootsteps.gameObject.SetActive(true);
+                    if (destinationFootsteps)
+                    {
+                        destinationFootsteps.position = navDestination + Vector3.up*0.02f;
+                        dir = (navDestination - transform.position);
+                        destinationFootsteps.rotation = Quaternion.Euler(90, Mathf.Atan2(dir.x, dir.z) * Mathf.Rad2Deg, 0);
+                        destinationFootsteps.gameObject.SetActive(true);
+                    }
                 }
             }
         }
@@ -252,10 +264,9 @@ public class MovementController : MonoBehaviour
             queuedInteractable = null;
         }
 
-        if (acceptsPlayerInput)
-        {
-            fireButtonDown = false;
-        }
+        // Cleared even when this step turned input off, so a press is never used twice.
+        fireButtonDown = false;
+        fireButtonUp = false;
     }
 
     public void GotoTarget(Transform target)
@@ -306,11 +317,11 @@ public class MovementController : MonoBehaviour
             }
             if (newMsg)
             {
-                if (Input.GetButtonDown("Fire1"))
+                if (fireButtonDown)
                 {
                     newMsg.HoverMouseDown();
                 }
-                if (Input.GetButtonUp("Fire1"))
+                if (fireButtonUp)
                 {
                     newMsg.HoverMouseUp();
                 }

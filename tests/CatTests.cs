@@ -65,10 +65,12 @@ public class CatTests
         InputDevice.mousePosition = new Vector3((p.x / p.z / tanHalf / aspect + 1) * 0.5f * camera.pixelWidth, (p.y / p.z / tanHalf + 1) * 0.5f * camera.pixelHeight, 0);
     }
 
-    // Presses Fire1 over a point.
+    // Presses Fire1 over a point for two frames, as a short click lasts.
     void Click(Vector3 point)
     {
         PointAt(point);
+        InputDevice.buttonsHeld.Add("Fire1");
+        Step();
         Press("Fire1");
     }
 
@@ -267,6 +269,14 @@ public class CatTests
         Assert.Null(seat.sitter);
         Assert.False(rb.isKinematic);
         Assert.True(movement.acceptsPlayerInput);
+
+        // Fire1 held over the seat stands the cat and does not seat it again.
+        Click(seat.transform.position);
+        Step(60);
+        InputDevice.buttonsHeld.Add("Fire1");
+        Step(70);
+        Assert.False(emoter.sitting);
+        Assert.Null(seat.sitter);
     }
 
     [Fact]
@@ -277,7 +287,7 @@ public class CatTests
         npc.sitting = true;
         npc.target = seat.transform;
         Step();
-        float raise = (1 - scene.npc.transform.localScale.y) * 0.15f;
+        float raise = (1 - scene.npc.transform.localScale.y) * 0.25f;
         AssertNear(seat.sittingWP.position + new Vector3(0, raise, 0), scene.npc.transform.position);
         Assert.Same(scene.npc.transform, seat.sitter);
 
@@ -396,6 +406,12 @@ public class CatTests
         Step();
         Assert.True(movement.manualMode);
         AssertNear(player.transform.position, movement.navDestination, 0.05f);
+
+        // A click above the horizon has no ground point and leaves the cat where it is.
+        InputDevice.axes["Horizontal"] = 0;
+        scene.camera.transform.rotation = Quaternion.identity;
+        Click(scene.camera.transform.position + new Vector3(0, 1, 5));
+        Assert.True(movement.manualMode);
     }
 
     [Fact]
@@ -427,11 +443,12 @@ public class CatTests
         PointAt(scene.seat.transform.position);
         Step();
         Assert.True(hover.message.activeSelf);
+        // The press and release reach the message in the physics step after their frame.
         InputDevice.buttonsHeld.Add("Fire1");
-        Step();
+        Step(2);
         Assert.False(hover.message.activeSelf);
         InputDevice.buttonsHeld.Remove("Fire1");
-        Step();
+        Step(2);
         Assert.True(hover.message.activeSelf);
         PointAt(new Vector3(-2, 0, 0));
         Step();
@@ -441,6 +458,23 @@ public class CatTests
         PointAt(scene.seat.transform.position);
         Step();
         Assert.False(hover.message.activeSelf);
+
+        // At three frames a physics step, a press and a release in frames without one still
+        // reach the message.
+        hover.enabled = true;
+        Step();
+        InputDevice.buttonsHeld.Add("Fire1");
+        for (int i = 0; i < 3; i++)
+        {
+            EngineLoop.Step(frameTime / 3);
+        }
+        Assert.False(hover.message.activeSelf);
+        InputDevice.buttonsHeld.Remove("Fire1");
+        for (int i = 0; i < 3; i++)
+        {
+            EngineLoop.Step(frameTime / 3);
+        }
+        Assert.True(hover.message.activeSelf);
     }
 
     [Fact]

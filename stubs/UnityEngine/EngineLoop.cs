@@ -10,6 +10,8 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
+        // The physics rate; FixedUpdate runs as many times a frame as this fits into the time passed.
+        public static float fixedDeltaTime = 1f / 60;
     }
 
     // The keyboard and mouse: what the scene or a test holds and points at.
@@ -46,6 +48,7 @@ namespace UnityEngine
     {
         static readonly List<Component> components = new List<Component>();
         static readonly HashSet<Behaviour> started = new HashSet<Behaviour>();
+        static float fixedTime;
 
         internal static void Register(Component component) => components.Add(component);
 
@@ -58,6 +61,7 @@ namespace UnityEngine
             started.Clear();
             Time.time = 0;
             Time.deltaTime = 0;
+            fixedTime = 0;
             InputDevice.axes.Clear();
             InputDevice.buttonsHeld.Clear();
             InputDevice.mousePosition = Vector3.zero;
@@ -65,10 +69,10 @@ namespace UnityEngine
             Input.NextFrame();
         }
 
-        // Start once, FixedUpdate, rigidbody motion, OnCollisionStay, then Update.
+        // Start once; FixedUpdate, rigidbody motion and OnCollisionStay for each physics step due;
+        // then Update.
         public static void Step(float deltaTime)
         {
-            Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             Input.NextFrame();
 
@@ -79,6 +83,24 @@ namespace UnityEngine
                     SendMessage(behaviour, "Start");
                 }
             }
+            // A small tolerance keeps float rounding from moving a step to the next frame.
+            Time.deltaTime = Time.fixedDeltaTime;
+            while (fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f)
+            {
+                fixedTime += Time.fixedDeltaTime;
+                FixedStep();
+            }
+
+            Time.deltaTime = deltaTime;
+            foreach (Behaviour behaviour in Running())
+            {
+                SendMessage(behaviour, "Update");
+            }
+        }
+
+        static void FixedStep()
+        {
+            float deltaTime = Time.fixedDeltaTime;
             foreach (Behaviour behaviour in Running())
             {
                 SendMessage(behaviour, "FixedUpdate");
@@ -110,11 +132,6 @@ namespace UnityEngine
                         }
                     }
                 }
-            }
-
-            foreach (Behaviour behaviour in Running())
-            {
-                SendMessage(behaviour, "Update");
             }
         }
 
