@@ -89,8 +89,7 @@ public class Emoter : MonoBehaviour
                 // it sets the end pose.
                 if (startTime < endTime && Time.time - Time.deltaTime < endTime)
                 {
-                    rb.position = endPosition;
-                    rb.rotation = endRotation;
+                    UpdateSitting();
                 }
                 if(!Globals.inDialogue)
                 {

@@ -100,7 +100,6 @@ namespace UnityEngine
 
         static void FixedStep()
         {
-            float deltaTime = Time.fixedDeltaTime;
             foreach (Behaviour behaviour in Running())
             {
                 SendMessage(behaviour, "FixedUpdate");
@@ -109,8 +108,9 @@ namespace UnityEngine
             List<Rigidbody> moving = All<Rigidbody>().FindAll(rb => !rb.isKinematic && rb.gameObject.activeSelf);
             foreach (Rigidbody rb in moving)
             {
-                rb.position += rb.velocity * deltaTime;
+                rb.position += rb.velocity * Time.deltaTime;
             }
+            Collider[] touching = new Collider[components.Count];
             foreach (Rigidbody rb in moving)
             {
                 SphereCollider own = rb.GetComponent<SphereCollider>();
@@ -119,7 +119,6 @@ namespace UnityEngine
                     continue;
                 }
                 // Every other collider the physics query finds touching it, on any layer.
-                Collider[] touching = new Collider[components.Count];
                 int count = Physics.OverlapSphereNonAlloc(own.transform.position, own.radius, touching, ~0);
                 for (int i = 0; i < count; i++)
                 {
