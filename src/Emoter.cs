@@ -68,9 +68,8 @@ public class Emoter : MonoBehaviour
         {
             mouthClosed = 1;
         }
-        // Index 0 is the same shape as CatCustomizer.BODY_MOUTH_CLOSE. It is rewritten every
-        // frame, replacing the customiser's mouthClose weight.
-        catRenderer.SetBlendShapeWeight(0, mouthClosed*100);
+        // Rewritten every frame, replacing the customiser's mouthClose weight.
+        catRenderer.SetBlendShapeWeight(CatCustomizer.BODY_MOUTH_CLOSE, mouthClosed*100);
 
         if (sitting)
         {
