@@ -184,11 +184,10 @@ public class MovementController : MonoBehaviour
                 {
                     queuedInteractable = null;
 
-                    Ray eyeRay = ray;
                     // With no hit, the mouse ray is cut at the plane y = 0. A camera at y 10 with
                     // direction.y -0.5 gives t = 20.
-                    float t = -eyeRay.origin.y/eyeRay.direction.y;
-                    navDestination = eyeRay.GetPoint(t);
+                    float t = -ray.origin.y/ray.direction.y;
+                    navDestination = ray.GetPoint(t);
                     navDestination.y = 0;
                     navWaypoint = null;
                     manualMode = false;
