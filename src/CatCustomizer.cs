@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Builds a cat's look from 0..1 parameters: blend shape weights on the body and eyes meshes, tints

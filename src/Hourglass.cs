@@ -1,6 +1,4 @@
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
 [ExecuteInEditMode]
 public class Hourglass : MonoBehaviour

@@ -200,19 +200,3 @@ namespace UnityEngine
     {
     }
 }
-
-namespace UnityEngine.UI
-{
-    // Placeholder so that `using UnityEngine.UI;` resolves.
-    public class NamespacePlaceholder
-    {
-    }
-}
-
-namespace TMPro
-{
-    // Placeholder so that `using TMPro;` resolves.
-    public class NamespacePlaceholder
-    {
-    }
-}
