@@ -47,7 +47,7 @@ public class CatCustomizer : MonoBehaviour
     [Range(0, 1)]
     public float eyeSize = 0.5f;        // larger eyes are cute and sheepish
     [Range(0, 1)]
-    public float mouthClose = 0.75f;       // mouthClose mouth is cuter
+    public float mouthClose = 0.75f;       // a closed mouth is cuter
     [Range(0, 1)]
     public float mouthHappySad = 0.5f;     // more sad is more sheepish
     [Range(0, 1)]
