@@ -86,7 +86,7 @@ public class CatCustomizer : MonoBehaviour
 
         if (shouldRandomizeOnStart)
         {
-            Randomize();    // randomize after Blinker sets eye materials
+            Randomize();    // randomize after the eye materials are set
         }
         else if (shouldApplyOnStart)
         {
